@@ -1,0 +1,6 @@
+namespace taldario.PDFCreator.Conversion.Processing.PdfToolsProcessing;
+
+public interface ILibPathHelper
+{
+    void AddPlatformLibPath();
+}

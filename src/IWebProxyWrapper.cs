@@ -1,0 +1,8 @@
+using System;
+
+namespace taldario.PDFCreator.Conversion.Processing.PdfToolsProcessing;
+
+public interface IWebProxyWrapper
+{
+    Uri DefaultAddress { get; }
+}
