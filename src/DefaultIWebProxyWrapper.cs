@@ -3,7 +3,6 @@
  */
 using System;
 using System.Net.Http;
-using SystemInterface.Net;
 
 namespace taldario.PDFCreator.Conversion.Processing.PdfToolsProcessing
 {

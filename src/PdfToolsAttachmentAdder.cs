@@ -14,11 +14,11 @@ using PdfTools.FourHeights.PdfToolbox.Pdf;
 
 namespace taldario.PDFCreator.Conversion.Processing.PdfToolsProcessing;
 
-internal class PdfToolsAttachmentAdder
+public class PdfToolsAttachmentAdder
 {
     private readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
-    internal string AddAttachment(string pdfFile, ConversionProfile conversionProfile)
+    public string AddAttachment(string pdfFile, ConversionProfile conversionProfile)
     {
         try
         {

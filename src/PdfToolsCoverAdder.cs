@@ -14,11 +14,11 @@ using PdfTools.FourHeights.PdfToolbox.Pdf;
 
 namespace taldario.PDFCreator.Conversion.Processing.PdfToolsProcessing;
 
-internal class PdfToolsCoverAdder
+public class PdfToolsCoverAdder
 {
     private readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
-    internal string AddCover(string pdfFile, ConversionProfile conversionProfile)
+    public string AddCover(string pdfFile, ConversionProfile conversionProfile)
     {
         try
         {

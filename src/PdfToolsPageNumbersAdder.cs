@@ -43,7 +43,7 @@ public class PdfToolsPageNumbersAdder
     /// <summary>
     /// Returns the path of the new numbered PDF; the file at pdfFile is deleted on success.
     /// </summary>
-    internal string AddPageNumbers(string pdfFile, ConversionProfile conversionProfile)
+    public string AddPageNumbers(string pdfFile, ConversionProfile conversionProfile)
     {
         try
         {
