@@ -70,7 +70,7 @@ public class PdfToolsPageNumbersAdder
         using (var inputStream = new FileStream(pdfFile, FileMode.Open, FileAccess.Read))
         using (var inputDoc = Document.Open(inputStream, ""))
         using (var outputStream = new FileStream(tempOutputFile, FileMode.Create, FileAccess.ReadWrite))
-        using (var outputDoc = Document.Create(outputStream, null, new Encryption(null, null, Permission.Assemble)))
+        using (var outputDoc = Document.Create(outputStream, inputDoc.Conformance, null))
         {
             using (var fontStream = new FileStream(fontPath, FileMode.Open, FileAccess.Read))
             {

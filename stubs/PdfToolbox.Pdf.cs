@@ -8,6 +8,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using PdfTools.FourHeights.PdfToolbox.Pdf.Content;
@@ -31,21 +33,28 @@ public class Document : IDisposable
     public Metadata Metadata { get; }
     public IccBasedColorSpace OutputIntent { get; set; }
 
+    /// <summary>
+    /// The PDF/A part and level that the XMP metadata declares, such as "PDF/A-2b", or null. A
+    /// created document keeps the one it is given but writes none, because PDFsharp replaces the
+    /// XMP metadata when it saves.
+    /// </summary>
+    public string Conformance { get; private set; }
+
     public static Document Open(Stream stream) => Open(stream, "");
 
     public static Document Open(Stream stream, string password)
     {
         var document = new Document(PdfReader.Open(stream, password, PdfDocumentOpenMode.Import), null);
         document.OutputIntent = IccBasedColorSpace.ReadOutputIntent(document.Pdf);
+        var xmp = document.Pdf.Internals.Catalog.Elements.GetDictionary("/Metadata")?.Stream?.UnfilteredValue;
+        var declared = xmp is null ? Match.Empty : Regex.Match(Encoding.UTF8.GetString(xmp), @"pdfaid:part(?:>|="")(\d)(?:[\s\S]*?pdfaid:conformance(?:>|="")(\w))?");
+        if (declared.Success) document.Conformance = "PDF/A-" + declared.Groups[1].Value + declared.Groups[2].Value.ToLowerInvariant();
         return document;
     }
 
     public static Document Create(Stream stream) => Create(stream, null, null);
 
-    /// <summary>
-    /// The stand-in writes no conformance level, so conformance is not used.
-    /// </summary>
-    public static Document Create(Stream stream, object conformance, Encryption encryption)
+    public static Document Create(Stream stream, string conformance, Encryption encryption)
     {
         var pdf = new PdfDocument();
         if (!string.IsNullOrEmpty(encryption?.UserPassword) || !string.IsNullOrEmpty(encryption?.OwnerPassword))
@@ -54,7 +63,7 @@ public class Document : IDisposable
             pdf.SecuritySettings.OwnerPassword = encryption.OwnerPassword;
             pdf.SecuritySettings.PermitAssembleDocument = encryption.Permissions.HasFlag(Permission.Assemble);
         }
-        return new Document(pdf, stream);
+        return new Document(pdf, stream) { Conformance = conformance };
     }
 
     public void Dispose()
