@@ -56,14 +56,7 @@ public class Document : IDisposable
 
     public static Document Create(Stream stream, string conformance, Encryption encryption)
     {
-        var pdf = new PdfDocument();
-        if (!string.IsNullOrEmpty(encryption?.UserPassword) || !string.IsNullOrEmpty(encryption?.OwnerPassword))
-        {
-            pdf.SecuritySettings.UserPassword = encryption.UserPassword;
-            pdf.SecuritySettings.OwnerPassword = encryption.OwnerPassword;
-            pdf.SecuritySettings.PermitAssembleDocument = encryption.Permissions.HasFlag(Permission.Assemble);
-        }
-        return new Document(pdf, stream) { Conformance = conformance };
+        return new Document(new PdfDocument(), stream) { Conformance = conformance };
     }
 
     public void Dispose()
@@ -185,23 +178,9 @@ public class PageCopyOptions
 {
 }
 
+/// <summary>
+/// No caller encrypts, so the stand-in writes every document unencrypted.
+/// </summary>
 public class Encryption
 {
-    public Encryption(string userPassword, string ownerPassword, Permission permissions)
-    {
-        UserPassword = userPassword;
-        OwnerPassword = ownerPassword;
-        Permissions = permissions;
-    }
-
-    public string UserPassword { get; }
-    public string OwnerPassword { get; }
-    public Permission Permissions { get; }
-}
-
-[Flags]
-public enum Permission
-{
-    None = 0,
-    Assemble = 1
 }
