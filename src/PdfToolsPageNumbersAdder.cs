@@ -95,20 +95,20 @@ public class PdfToolsPageNumbersAdder
 
                 // The colour is fixed once per document, so every label on every page uses the
                 // same paint.
-                var (processColorSpace, processColors) = GetDeviceColorSpaceType(profile.OutputFormat, fontColor);
-                var processColorSpaceType = ColorSpace.CreateProcessColorSpace(outputDoc, processColorSpace);
-                _paint = Paint.Create(outputDoc, processColorSpaceType, processColors, new Transparency(1.0));
+                var (processColorSpaceType, processColors) = GetDeviceColorSpaceType(profile.OutputFormat, fontColor);
+                var processColorSpace = ColorSpace.CreateProcessColorSpace(outputDoc, processColorSpaceType);
+                _paint = Paint.Create(outputDoc, processColorSpace, processColors, new Transparency(1.0));
 
                 // i is the number printed next and advances only on numbered pages; counter is the
                 // 1-based physical page index and advances on every page.
                 var i = beginWith;
                 int counter = 0;
-                var newPage = new PageCopyOptions();
+                var copyOptions = new PageCopyOptions();
 
                 foreach (var docPage in inputDoc.Pages)
                 {
                     counter++;
-                    var outPage = PdfTools.FourHeights.PdfToolbox.Pdf.Page.Copy(outputDoc, docPage, newPage);
+                    var outPage = PdfTools.FourHeights.PdfToolbox.Pdf.Page.Copy(outputDoc, docPage, copyOptions);
 
                     // Pages before BeginOn are copied unchanged and do not consume a number.
                     // Example: BeginOn 3, BeginWith 1 leaves pages 1 and 2 bare, and pages 3 and 4
@@ -156,7 +156,7 @@ public class PdfToolsPageNumbersAdder
     {
         // Top positions give 1 so the label is shifted down by its ascent and its top meets the
         // anchor; bottom positions give 0 so the baseline sits on the anchor.
-        var verticalOffsetMulplicator = currentAlignment switch
+        var verticalOffsetMultiplicator = currentAlignment switch
         {
             PageNumberPosition.BottomCenter or PageNumberPosition.BottomLeft or PageNumberPosition.BottomRight => 0,
             PageNumberPosition.TopCenter or PageNumberPosition.TopLeft or PageNumberPosition.TopRight => 1,
@@ -173,7 +173,7 @@ public class PdfToolsPageNumbersAdder
             PageNumberPosition.BottomCenter or PageNumberPosition.TopCenter => -0.5,
             _ => throw new ArgumentOutOfRangeException(nameof(currentAlignment), currentAlignment, null)
         };
-        return new Tuple<double, double>(horizontalOffsetMultiplicator, verticalOffsetMulplicator);
+        return new Tuple<double, double>(horizontalOffsetMultiplicator, verticalOffsetMultiplicator);
     }
 
     private static void AddPageNumberToPage(Document outputDoc, Page outPage, string stampString, PdfTools.FourHeights.PdfToolbox.Pdf.Content.Font font, double fontSize, float posX, float posY, double horizontalAlignment, double verticalAlignment)
@@ -229,14 +229,14 @@ public class PdfToolsPageNumbersAdder
         var rPrime = stampingColor.R / 255.0;
         var bPrime = stampingColor.B / 255.0;
         var gPrime = stampingColor.G / 255.0;
-        var rgbColor = new[] { rPrime, gPrime, bPrime };
-        var processColorSpace = ProcessColorSpaceType.Rgb; //Default for OutputFormat.Pdf
+        var colorComponents = new[] { rPrime, gPrime, bPrime };
+        var processColorSpaceType = ProcessColorSpaceType.Rgb; //Default for OutputFormat.Pdf
         // Only PDF/X output switches to CMYK; every other format keeps the RGB components.
         if (outputFormat == OutputFormat.PdfX)
         {
-            processColorSpace = ProcessColorSpaceType.Cmyk;
-            rgbColor = RgbToCmyk(stampingColor);
+            processColorSpaceType = ProcessColorSpaceType.Cmyk;
+            colorComponents = RgbToCmyk(stampingColor);
         }
-        return new Tuple<ProcessColorSpaceType, double[]>(processColorSpace, rgbColor);
+        return new Tuple<ProcessColorSpaceType, double[]>(processColorSpaceType, colorComponents);
     }
 }
