@@ -32,9 +32,9 @@ public class PdfToolsAttachmentAdder
             {
                 // For conformance errors the inner exception becomes the cause, not the
                 // conformance exception itself.
-                throw new ProcessingException(msg, Jobs.ErrorCode.PdfEngine_AddAttachment_ConformanceError, ex.InnerException);
+                throw new ProcessingException(msg, ErrorCode.PdfEngine_AddAttachment_ConformanceError, ex.InnerException);
             }
-            throw new ProcessingException(msg, Jobs.ErrorCode.PdfEngine_AddAttachment_ConversionError, ex);
+            throw new ProcessingException(msg, ErrorCode.PdfEngine_AddAttachment_ConversionError, ex);
         }
     }
 
@@ -45,9 +45,9 @@ public class PdfToolsAttachmentAdder
         // The usings dispose in reverse order, so newDoc is finished before its output stream
         // closes, and the input stays open until every page has been copied.
         using (var fileStream = new FileStream(pdfFile, FileMode.Open, FileAccess.Read))
-        using (var doc = PdfTools.FourHeights.PdfToolbox.Pdf.Document.Open(fileStream, ""))
+        using (var doc = Document.Open(fileStream, ""))
         using (var outFileStream = new FileStream(tempFile, FileMode.Create, FileAccess.ReadWrite))
-        using (var newDoc = PdfTools.FourHeights.PdfToolbox.Pdf.Document.Create(outFileStream))
+        using (var newDoc = Document.Create(outFileStream))
         {
             PdfToolsProcessingHelper.CopyMetadata(newDoc, doc.Metadata);
             var copyOptions = new PageCopyOptions();
@@ -66,7 +66,7 @@ public class PdfToolsAttachmentAdder
                 // An empty Files list gives a plain copy of the input; a missing attachment file
                 // throws and is reported as a conversion error.
                 using (var attachmentFileStream = new FileStream(file, FileMode.Open, FileAccess.Read))
-                using (var attachmentDoc = PdfTools.FourHeights.PdfToolbox.Pdf.Document.Open(attachmentFileStream))
+                using (var attachmentDoc = Document.Open(attachmentFileStream))
                 {
                     for (var i = 0; i < attachmentDoc.Pages.Count; ++i)
                     {

@@ -31,9 +31,9 @@ public class PdfToolsCoverAdder
             if (ex is PdfTools.FourHeights.PdfToolbox.ConformanceException)
             {
                 // The conformance exception is replaced by its inner exception as the cause.
-                throw new ProcessingException(msg, Jobs.ErrorCode.PdfEngine_AddCover_ConformanceError, ex.InnerException);
+                throw new ProcessingException(msg, ErrorCode.PdfEngine_AddCover_ConformanceError, ex.InnerException);
             }
-            throw new ProcessingException(msg, Jobs.ErrorCode.PdfEngine_AddCover_ConversionError, ex);
+            throw new ProcessingException(msg, ErrorCode.PdfEngine_AddCover_ConversionError, ex);
         }
     }
 
@@ -44,9 +44,9 @@ public class PdfToolsCoverAdder
         // The input is opened before the covers are read, and the nested usings close newDoc
         // before its output stream.
         using (var fileStream = new FileStream(pdfFile, FileMode.Open, FileAccess.Read))
-        using (var doc = PdfTools.FourHeights.PdfToolbox.Pdf.Document.Open(fileStream, ""))
+        using (var doc = Document.Open(fileStream, ""))
         using (var outFileStream = new FileStream(tempFile, FileMode.Create, FileAccess.ReadWrite))
-        using (var newDoc = PdfTools.FourHeights.PdfToolbox.Pdf.Document.Create(outFileStream))
+        using (var newDoc = Document.Create(outFileStream))
         {
             PdfToolsProcessingHelper.CopyMetadata(newDoc, doc.Metadata);
             var copyOptions = new PageCopyOptions();
@@ -57,7 +57,7 @@ public class PdfToolsCoverAdder
                 // Cover pages are added first, so with an empty Files list the output is just a
                 // copy of the input; a missing cover file is reported as a conversion error.
                 using (var coverFileStream = new FileStream(file, FileMode.Open, FileAccess.Read))
-                using (var coverDoc = PdfTools.FourHeights.PdfToolbox.Pdf.Document.Open(coverFileStream))
+                using (var coverDoc = Document.Open(coverFileStream))
                 {
                     for (var i = 0; i < coverDoc.Pages.Count; ++i)
                     {

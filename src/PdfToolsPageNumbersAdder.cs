@@ -108,7 +108,7 @@ public class PdfToolsPageNumbersAdder
                 foreach (var docPage in inputDoc.Pages)
                 {
                     counter++;
-                    var outPage = PdfTools.FourHeights.PdfToolbox.Pdf.Page.Copy(outputDoc, docPage, copyOptions);
+                    var outPage = Page.Copy(outputDoc, docPage, copyOptions);
 
                     // Pages before BeginOn are copied unchanged and do not consume a number.
                     // Example: BeginOn 3, BeginWith 1 leaves pages 1 and 2 bare, and pages 3 and 4
