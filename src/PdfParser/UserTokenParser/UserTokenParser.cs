@@ -1,4 +1,3 @@
-using taldario.PDFCreator.Conversion.Processing.PdfToolsProcessing.PdfParser.UserTokenParser;
 using PdfTools.FourHeights.PdfToolbox.Geometry.Real;
 using System;
 using System.Collections.Generic;
@@ -247,7 +246,7 @@ namespace taldario.PDFCreator.Conversion.Processing.PdfToolsProcessing.PdfParser
             // if not, the backslash will be kept in the parsed value
             var appendedString = EscapableCharacters.Contains(currentCharacter)
                 ? currentCharacter.ToString()
-                : '\\' + "" + currentCharacter;
+                : "\\" + currentCharacter;
             nextCharacterIsEscaped = false;
             stringBuilder.Append(appendedString);
             parserState.UpdateIndexesAndMoveNext(affectedFragmentIndexes);
