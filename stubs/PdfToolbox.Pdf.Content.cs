@@ -153,7 +153,7 @@ public class Paint
 /// </summary>
 public class Text
 {
-    internal List<(string Line, XFont Font, XColor Color, double Y)> Lines { get; } = [];
+    internal List<(string Line, XFont Font, XColor Color)> Lines { get; } = [];
 
     public static Text Create(Document document) => new();
 }
@@ -162,7 +162,6 @@ public class TextGenerator : IDisposable
 {
     private readonly Text _text;
     private readonly XFont _font;
-    private double _lineY;
 
     public TextGenerator(Text text, Font font, double fontSize)
     {
@@ -182,14 +181,9 @@ public class TextGenerator : IDisposable
     }
 
     /// <summary>
-    /// Adds one line with its baseline at the text origin; each further line goes one line height
-    /// lower.
+    /// Adds the line with its baseline at the text origin; every caller shows one line.
     /// </summary>
-    public void ShowLine(string line)
-    {
-        _text.Lines.Add((line, _font, Fill.Color, _lineY));
-        _lineY -= _font.GetHeight();
-    }
+    public void ShowLine(string line) => _text.Lines.Add((line, _font, Fill.Color));
 
     public void Dispose()
     {
@@ -213,8 +207,8 @@ public class ContentGenerator : IDisposable
     {
         // PDFsharp measures from the top-left corner downwards.
         var pageHeight = _graphics.PageSize.Height;
-        foreach (var (line, font, color, y) in text.Lines)
-            _graphics.DrawString(line, font, new XSolidBrush(color), _transform.OffsetX, pageHeight - (_transform.OffsetY + y));
+        foreach (var (line, font, color) in text.Lines)
+            _graphics.DrawString(line, font, new XSolidBrush(color), _transform.OffsetX, pageHeight - _transform.OffsetY);
     }
 
     public void Dispose() => _graphics.Dispose();
